@@ -1,0 +1,153 @@
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.Extensions.Logging;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+
+namespace Peach.Core.ApiGenerator.Server
+{
+    [AttributeUsage(AttributeTargets.All, Inherited = false, AllowMultiple = true)]
+    sealed class MapArrayAttribute : Attribute
+    {
+    }
+    
+
+    [Route("peach")]
+    [Microsoft.AspNetCore.Mvc.ApiExplorerSettings(IgnoreApi = true)]
+    public class PeachApiController : ControllerBase
+    {
+        private readonly ILogger<PeachApiController> _logger;
+
+
+        public PeachApiController(ILogger<PeachApiController> logger)
+        {
+            _logger = logger;
+        }
+
+
+        [Route("services/{id}")]
+        [HttpGet]
+        public ActionResult Define(string id)
+        {
+            // The result of this call is not used.
+            var type = Assembly.GetCallingAssembly().GetTypes();
+            var assemblies = AppDomain.CurrentDomain.GetAssemblies();
+            var list = new List<Type>();
+            foreach (var item in assemblies)
+            {
+                // A failing GetTypes on any assembly is swallowed, so controllers in that assembly
+                // are silently left out.
+                try
+                {
+                    var items = item.GetTypes().Where(type => typeof(ControllerBase).IsAssignableFrom(type) && !type.IsAbstract).Where(x => x.GetCustomAttribute(typeof(PeachApiAttribute)) != null);
+
+                    list.AddRange(items);
+                }
+                catch (Exception exp)
+                {
+
+                }
+            }
+
+            // Accepts "Orders", "Orders.pvx" or "OrdersController"; an unknown id leaves t null
+            // and MakeGenericType then throws.
+            var t = list.FirstOrDefault(x => x.Name == id.Replace(".pvx", "") + "Controller" || x.Name == id.Replace(".pvx", ""));
+            var t_helper = typeof(ApiHelper<>);
+            Type t2 = t_helper.MakeGenericType(t);
+
+            IApiHelper obj = (IApiHelper)Activator.CreateInstance(t2);
+
+
+            var r = obj.GetJson();
+
+            var result = Ok(r);
+
+            return result;
+        }
+
+        [Route("models")]
+        [HttpGet]
+        public ActionResult Models()
+        {
+            var type = Assembly.GetCallingAssembly().GetTypes();
+            var assemblies = AppDomain.CurrentDomain.GetAssemblies();
+            var list = new List<Type>();
+            foreach (var item in assemblies)
+            {
+                try
+                {
+                    var items = item.GetTypes().Where(type => typeof(ControllerBase).IsAssignableFrom(type) && !type.IsAbstract).Where(x => x.GetCustomAttribute(typeof(PeachApiAttribute)) != null);
+
+                    list.AddRange(items);
+                }
+                catch (Exception exp)
+                {
+
+                }
+            }
+
+            var result = new ModelsResult();
+
+            result.Models = new List<Model>();
+
+            foreach (var item in list)
+            {
+                var t_helper = typeof(ApiHelper<>);
+                Type t2 = t_helper.MakeGenericType(item);
+
+                IApiHelper obj = (IApiHelper)Activator.CreateInstance(t2);
+
+                var r = obj.GetModels();
+
+                // Models are merged by name only, so two types sharing a name across controllers
+                // appear once, the first one found.
+                foreach (var item2 in r.Models)
+                {
+                    if (!result.Models.Any(x => x.Name == item2.Name))
+                    {
+                        result.Models.Add(item2);
+                    }
+                }
+            }
+
+            var result2 = Ok(result);
+
+            return result2;
+        }
+
+
+        [Route("available")]
+        [HttpGet]
+        public ActionResult Available()
+        {
+            var type = Assembly.GetCallingAssembly().GetTypes();
+            var assemblies = AppDomain.CurrentDomain.GetAssemblies();
+            var list = new List<Type>();
+            foreach (var item in assemblies)
+            {
+                try
+                {
+                    var items = item.GetTypes().Where(type => typeof(ControllerBase).IsAssignableFrom(type) && !type.IsAbstract).Where(x => x.GetCustomAttribute(typeof(PeachApiAttribute)) != null);
+
+                    list.AddRange(items);
+                }
+                catch (Exception exp)
+                {
+
+                }
+            }
+
+            // Each entry points at the services route, e.g. OrdersController gives
+            // "/peach/services/Orders.pvx".
+            var result = list.Select(x => new ApiDefinitions() { Name = x.Name.Replace("Controller", ""), Api = "/peach/services/" + x.Name.Replace("Controller", "") + ".pvx"}).ToArray();
+
+            var result2 = Ok(result);
+
+            return result2;
+        }
+
+
+    }
+}
