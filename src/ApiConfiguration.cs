@@ -59,12 +59,12 @@ namespace Peach.Core.ApiGenerator.Server
 
         /// <summary>
         /// Collections are judged by their element type, so List&lt;int&gt; counts as system but
-        /// List&lt;Order&gt; does not.
+        /// List&lt;Order&gt; does not; a non-generic collection holds objects, so it counts as system.
         /// </summary>
         internal static bool IsSystemType(Type type)
         {
             if (IsCollection(type))
-                type = GetCollectionElementType(type);
+                type = GetCollectionElementType(type) ?? typeof(object);
 
             if (
                 type.IsPrimitive ||

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 
 namespace Peach.Core.ApiGenerator.Server
 {
@@ -64,11 +65,13 @@ namespace Peach.Core.ApiGenerator.Server
         /// <summary>
         /// Recursively collects the model types reachable through an item's properties, skipping
         /// ignored fields, system types and ActionResult types; nested types come before the type
-        /// that holds them.
+        /// that holds them. Seen holds every type entered in this walk, so a model that refers
+        /// back to itself or to a type that holds it is not entered again.
         /// </summary>
-        internal List<System.Type> GetAllSubModels(System.Type item)
+        internal List<System.Type> GetAllSubModels(System.Type item, HashSet<System.Type> seen = null)
         {
             List<System.Type> result = new List<Type>();
+            seen ??= new HashSet<Type> { item };
 
             PropertyInfo[] props = item.GetProperties();
             foreach (PropertyInfo prop in props)
@@ -96,11 +99,11 @@ namespace Peach.Core.ApiGenerator.Server
 
                         if (!ApiConfiguration.IsSystemType(prop.PropertyType))
                         {
-                            // Checks the element type against what is already collected, so a type
-                            // seen twice in one item is not expanded twice.
-                            if (!result.Contains(type))
+                            // Checks the element type against the types already entered, so a type
+                            // seen twice in one walk is not expanded twice.
+                            if (!result.Contains(type) && seen.Add(type))
                             {
-                                result.AddRange(GetAllSubModels(type));
+                                result.AddRange(GetAllSubModels(type, seen));
                                 result.Add(type);
                             }
                         }
@@ -108,18 +111,19 @@ namespace Peach.Core.ApiGenerator.Server
                     }
                     else
                     {
-                        if (!result.Contains(prop.PropertyType))
+                        if (!result.Contains(prop.PropertyType) && seen.Add(prop.PropertyType))
                         {
                             if (ApiConfiguration.IsCollection(item))
                             {
-                                var type = ApiConfiguration.GetCollectionElementType(prop.PropertyType);
+                                // The property itself is no collection, so its own type is walked.
+                                var type = prop.PropertyType;
                                 if (type == null)
                                     System.Diagnostics.Debugger.Break();
-                                result.AddRange(GetAllSubModels(type));
+                                result.AddRange(GetAllSubModels(type, seen));
                             }
                             else
                             {
-                                result.AddRange(GetAllSubModels(prop.PropertyType));
+                                result.AddRange(GetAllSubModels(prop.PropertyType, seen));
                             }
                             
                             result.Add(prop.PropertyType);
@@ -141,7 +145,7 @@ namespace Peach.Core.ApiGenerator.Server
 
             var result = new ClassResult();
             result.Methods = propertiesList.ToArray();
-            result.Name = typeof(T).Name.Replace("Controller", "");
+            result.Name = Regex.Replace(typeof(T).Name, "Controller$", "");
             result.Route = route;
 
             return result;
@@ -258,7 +262,7 @@ namespace Peach.Core.ApiGenerator.Server
             }
             else
             {
-                route = typeof(T).Name.Replace("Controller", "");
+                route = Regex.Replace(typeof(T).Name, "Controller$", "");
             }
         }
         

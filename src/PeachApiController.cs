@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 
 namespace Peach.Core.ApiGenerator.Server
 {
@@ -37,8 +38,8 @@ namespace Peach.Core.ApiGenerator.Server
             var list = new List<Type>();
             foreach (var item in assemblies)
             {
-                // A failing GetTypes on any assembly is swallowed, so controllers in that assembly
-                // are silently left out.
+                // A failing GetTypes on any assembly is logged, and controllers in that assembly
+                // are left out.
                 try
                 {
                     var items = item.GetTypes().Where(type => typeof(ControllerBase).IsAssignableFrom(type) && !type.IsAbstract).Where(x => x.GetCustomAttribute(typeof(PeachApiAttribute)) != null);
@@ -47,13 +48,14 @@ namespace Peach.Core.ApiGenerator.Server
                 }
                 catch (Exception exp)
                 {
-
+                    _logger.LogWarning(exp, "Types of {Assembly} could not be read; its controllers are left out.", item.FullName);
                 }
             }
 
-            // Accepts "Orders", "Orders.pvx" or "OrdersController"; an unknown id leaves t null
-            // and MakeGenericType then throws.
+            // Accepts "Orders", "Orders.pvx" or "OrdersController"; an unknown id gives not found.
             var t = list.FirstOrDefault(x => x.Name == id.Replace(".pvx", "") + "Controller" || x.Name == id.Replace(".pvx", ""));
+            if (t == null)
+                return NotFound();
             var t_helper = typeof(ApiHelper<>);
             Type t2 = t_helper.MakeGenericType(t);
 
@@ -84,7 +86,7 @@ namespace Peach.Core.ApiGenerator.Server
                 }
                 catch (Exception exp)
                 {
-
+                    _logger.LogWarning(exp, "Types of {Assembly} could not be read; its controllers are left out.", item.FullName);
                 }
             }
 
@@ -135,13 +137,13 @@ namespace Peach.Core.ApiGenerator.Server
                 }
                 catch (Exception exp)
                 {
-
+                    _logger.LogWarning(exp, "Types of {Assembly} could not be read; its controllers are left out.", item.FullName);
                 }
             }
 
             // Each entry points at the services route, e.g. OrdersController gives
             // "/peach/services/Orders.pvx".
-            var result = list.Select(x => new ApiDefinitions() { Name = x.Name.Replace("Controller", ""), Api = "/peach/services/" + x.Name.Replace("Controller", "") + ".pvx"}).ToArray();
+            var result = list.Select(x => new ApiDefinitions() { Name = Regex.Replace(x.Name, "Controller$", ""), Api = "/peach/services/" + Regex.Replace(x.Name, "Controller$", "") + ".pvx"}).ToArray();
 
             var result2 = Ok(result);
 

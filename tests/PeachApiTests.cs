@@ -71,7 +71,7 @@ namespace Peach.Core.ApiGenerator.Server.Tests
             var result = await Get<ModelsResult>("/peach/models");
             var names = result.Models.Select(x => x.Name).ToArray();
 
-            foreach (var name in new[] { "Page", "Product", "Maker", "Country", "Part", "Supplier", "Address" })
+            foreach (var name in new[] { "Page", "Product", "Maker", "Country", "Part", "Supplier", "Address", "Node", "Leaf", "Basket", "Fruit" })
                 Assert.Contains(name, names);
             foreach (var name in new[] { "List", "String", "Int32", "Boolean" })
                 Assert.DoesNotContain(name, names);
@@ -150,6 +150,26 @@ namespace Peach.Core.ApiGenerator.Server.Tests
         public ActionResult<Page<Product>> List() => null;
         [HttpPost]
         public ActionResult<bool> Add(Supplier supplier) => null;
+    }
+
+    public class Leaf { public Node Owner { get; set; } }
+
+    public class Node
+    {
+        public Node Parent { get; set; }
+        public List<Node> Children { get; set; }
+        public Leaf Leaf { get; set; }
+    }
+
+    public class Fruit { public string Kind { get; set; } }
+
+    public class Basket : List<Fruit> { }
+
+    [PeachApi]
+    public class TreeController : ControllerBase
+    {
+        public ActionResult<Node> Root() => null;
+        public ActionResult<Basket> Harvest() => null;
     }
 
     public class Profile { public string Bio { get; set; } }
