@@ -101,7 +101,7 @@ namespace Peach.Core.ApiGenerator.Server
                         {
                             // Checks the element type against the types already entered, so a type
                             // seen twice in one walk is not expanded twice.
-                            if (!result.Contains(type) && seen.Add(type))
+                            if (seen.Add(type))
                             {
                                 result.AddRange(GetAllSubModels(type, seen));
                                 result.Add(type);
@@ -111,21 +111,11 @@ namespace Peach.Core.ApiGenerator.Server
                     }
                     else
                     {
-                        if (!result.Contains(prop.PropertyType) && seen.Add(prop.PropertyType))
+                        // The property is no collection, so its own type is walked, also when the
+                        // item itself is a collection.
+                        if (seen.Add(prop.PropertyType))
                         {
-                            if (ApiConfiguration.IsCollection(item))
-                            {
-                                // The property itself is no collection, so its own type is walked.
-                                var type = prop.PropertyType;
-                                if (type == null)
-                                    System.Diagnostics.Debugger.Break();
-                                result.AddRange(GetAllSubModels(type, seen));
-                            }
-                            else
-                            {
-                                result.AddRange(GetAllSubModels(prop.PropertyType, seen));
-                            }
-                            
+                            result.AddRange(GetAllSubModels(prop.PropertyType, seen));
                             result.Add(prop.PropertyType);
                         }
                     }
