@@ -32,8 +32,6 @@ namespace Peach.Core.ApiGenerator.Server
         [HttpGet]
         public ActionResult Define(string id)
         {
-            // The result of this call is not used.
-            var type = Assembly.GetCallingAssembly().GetTypes();
             var assemblies = AppDomain.CurrentDomain.GetAssemblies();
             var list = new List<Type>();
             foreach (var item in assemblies)
@@ -56,24 +54,20 @@ namespace Peach.Core.ApiGenerator.Server
             var t = list.FirstOrDefault(x => x.Name == id.Replace(".pvx", "") + "Controller" || x.Name == id.Replace(".pvx", ""));
             if (t == null)
                 return NotFound();
-            var t_helper = typeof(ApiHelper<>);
-            Type t2 = t_helper.MakeGenericType(t);
+            Type helperType = typeof(ApiHelper<>).MakeGenericType(t);
 
-            IApiHelper obj = (IApiHelper)Activator.CreateInstance(t2);
+            IApiHelper helper = (IApiHelper)Activator.CreateInstance(helperType);
 
 
-            var r = obj.GetJson();
+            var description = helper.GetJson();
 
-            var result = Ok(r);
-
-            return result;
+            return Ok(description);
         }
 
         [Route("models")]
         [HttpGet]
         public ActionResult Models()
         {
-            var type = Assembly.GetCallingAssembly().GetTypes();
             var assemblies = AppDomain.CurrentDomain.GetAssemblies();
             var list = new List<Type>();
             foreach (var item in assemblies)
@@ -96,27 +90,24 @@ namespace Peach.Core.ApiGenerator.Server
 
             foreach (var item in list)
             {
-                var t_helper = typeof(ApiHelper<>);
-                Type t2 = t_helper.MakeGenericType(item);
+                Type helperType = typeof(ApiHelper<>).MakeGenericType(item);
 
-                IApiHelper obj = (IApiHelper)Activator.CreateInstance(t2);
+                IApiHelper helper = (IApiHelper)Activator.CreateInstance(helperType);
 
-                var r = obj.GetModels();
+                var models = helper.GetModels();
 
                 // Models are merged by name only, so two types sharing a name across controllers
                 // appear once, the first one found.
-                foreach (var item2 in r.Models)
+                foreach (var model in models.Models)
                 {
-                    if (!result.Models.Any(x => x.Name == item2.Name))
+                    if (!result.Models.Any(x => x.Name == model.Name))
                     {
-                        result.Models.Add(item2);
+                        result.Models.Add(model);
                     }
                 }
             }
 
-            var result2 = Ok(result);
-
-            return result2;
+            return Ok(result);
         }
 
 
@@ -124,7 +115,6 @@ namespace Peach.Core.ApiGenerator.Server
         [HttpGet]
         public ActionResult Available()
         {
-            var type = Assembly.GetCallingAssembly().GetTypes();
             var assemblies = AppDomain.CurrentDomain.GetAssemblies();
             var list = new List<Type>();
             foreach (var item in assemblies)
@@ -145,9 +135,7 @@ namespace Peach.Core.ApiGenerator.Server
             // "/peach/services/Orders.pvx".
             var result = list.Select(x => new ApiDefinitions() { Name = Regex.Replace(x.Name, "Controller$", ""), Api = "/peach/services/" + Regex.Replace(x.Name, "Controller$", "") + ".pvx"}).ToArray();
 
-            var result2 = Ok(result);
-
-            return result2;
+            return Ok(result);
         }
 
 
