@@ -13,7 +13,7 @@ namespace Peach.Core.ApiGenerator.Server
         /// Builds a readable type name, e.g. List`1 of Int32 becomes "List&lt;Int32&gt;" and
         /// Nullable of Int32 becomes "Int32?"; non-generic types keep their plain Name.
         /// </summary>
-        internal string? ToGenericTypeString(Type t)
+        internal string ToGenericTypeString(Type t)
         {
             if (!t.IsGenericType)
                 return t.Name;
@@ -22,8 +22,7 @@ namespace Peach.Core.ApiGenerator.Server
 
             if (Nullable.GetUnderlyingType(t) != null)
             {
-                System.Type underlyingType = Nullable.GetUnderlyingType(t);
-                return underlyingType.Name + "?";
+                return Nullable.GetUnderlyingType(t).Name + "?";
             }
             else
             {
@@ -129,12 +128,12 @@ namespace Peach.Core.ApiGenerator.Server
         {
             string route;
             List<Model> modelList;
-            List<Method> propertiesList;
-            GetInfo(out route, out modelList, out propertiesList);
+            List<Method> methodList;
+            GetInfo(out route, out modelList, out methodList);
 
 
             var result = new ClassResult();
-            result.Methods = propertiesList.ToArray();
+            result.Methods = methodList.ToArray();
             result.Name = Regex.Replace(typeof(T).Name, "Controller$", "");
             result.Route = route;
 
@@ -145,10 +144,8 @@ namespace Peach.Core.ApiGenerator.Server
         /// Collects the controller's exportable methods, every model type they touch including
         /// nested ones, and the route; GetJson and GetModels each run the whole pass.
         /// </summary>
-        public void GetInfo(out string route, out List<Model> modelList, out List<Method> propertiesList)
+        public void GetInfo(out string route, out List<Model> modelList, out List<Method> methodList)
         {
-
-            PeachApiAttribute peachAttribute = typeof(T).GetCustomAttribute<PeachApiAttribute>();
 
             // Only methods declared on the controller itself count; inherited ones, property
             // accessors and GetStructure are left out.
@@ -156,7 +153,7 @@ namespace Peach.Core.ApiGenerator.Server
             var types = new List<System.Type>();
 
             modelList = new List<Model>();
-            propertiesList = new List<Method>();
+            methodList = new List<Method>();
 
 
 
@@ -210,24 +207,24 @@ namespace Peach.Core.ApiGenerator.Server
                
 
 
-                propertiesList.Add(method);
+                methodList.Add(method);
             }
             // System and ActionResult types are dropped before the nested walk, so only user
             // models are expanded.
             types = types.Where(x => !x.FullName.Contains("System") && !x.FullName.Contains("ActionResult")).ToList();
 
             types = types.Distinct().ToList();
-            var typear = types.ToArray();
+            var directTypes = types.ToArray();
             // Walks a snapshot array, because types grows while nested models are appended.
-            foreach (var item in typear)
+            foreach (var item in directTypes)
             {
-                var list = GetAllSubModels(item);
+                var subModels = GetAllSubModels(item);
 
-                foreach (var item2 in list)
+                foreach (var subModel in subModels)
                 {
-                    if (!types.Contains(item2))
+                    if (!types.Contains(subModel))
                     {
-                        types.Add(item2);
+                        types.Add(subModel);
                     }
                 }
 
@@ -290,8 +287,8 @@ namespace Peach.Core.ApiGenerator.Server
         {
             string route;
             List<Model> modelList;
-            List<Method> propertiesList;
-            GetInfo(out route, out modelList, out propertiesList);
+            List<Method> methodList;
+            GetInfo(out route, out modelList, out methodList);
             var result = new ModelsResult()
             {
                 Models = modelList
