@@ -133,7 +133,7 @@ namespace Peach.Core.ApiGenerator.Server
 
             // Each entry points at the services route, e.g. OrdersController gives
             // "/peach/services/Orders.pvx".
-            var result = list.Select(x => new ApiDefinitions() { Name = Regex.Replace(x.Name, "Controller$", ""), Api = "/peach/services/" + Regex.Replace(x.Name, "Controller$", "") + ".pvx"}).ToArray();
+            var result = list.Select(x => Regex.Replace(x.Name, "Controller$", "")).Select(name => new ApiDefinitions() { Name = name, Api = "/peach/services/" + name + ".pvx"}).ToArray();
 
             return Ok(result);
         }
